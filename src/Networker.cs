@@ -18,6 +18,9 @@ public class Networker : MonoBehaviour
 
     public Servers[] mServers;
 
+    public string ServerAddress = "203.0.113.10";
+    public int ServerPort = 26810;
+
     public static string lastMessage = String.Empty;
     public static List<string> lastMessages = new List<string>();
     public static float lastMessageTime = 0.0f;
@@ -642,7 +645,7 @@ public class Networker : MonoBehaviour
         if (Main.ServerNumber == 0)
         {
             if (client == null)
-                client = new UdpClient("203.0.113.10", 26810);
+                client = new UdpClient(ServerAddress, ServerPort);
             client.Send(data, data.Length);
         }
         else
@@ -674,7 +677,7 @@ public class Networker : MonoBehaviour
         try
         {
             if(client == null)
-                client = new UdpClient("203.0.113.10", 26810);
+                client = new UdpClient(ServerAddress, ServerPort);
             client.Client.ReceiveBufferSize = 20000;
 
             receiveThread = new Thread(new ThreadStart(ReceiveData));
