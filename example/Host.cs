@@ -22,6 +22,7 @@ public static class Host
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
         Scene.Build(args.Length > 0 ? args[0] : "127.0.0.1", args.Length > 1 ? int.Parse(args[1]) : 26810);
+        Frame();
         var lines = new BlockingCollection<string>();
         new Thread(() =>
         {

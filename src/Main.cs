@@ -570,6 +570,7 @@ public class Main : MonoBehaviour
         Choose.SetActive(false);
 
         mNetworker.ConnectToServer();
+        StartCoroutine("CheckConnected", 0.25f);
         Spawn();
     }
 

@@ -27,9 +27,10 @@ public class Player : MonoBehaviour
 	public Transform[] WeaponHolder;
 
 	/// <summary>
-	/// isGrounded passes this value straight to Physics.CheckSphere as the sphere radius.
+	/// isGrounded passes this value straight to Physics.CheckSphere as the sphere radius, so it must
+	/// be positive for the player to touch the ground.
 	/// </summary>
-	public static float DistToGround = -0.1f;
+	public static float DistToGround = 0.1f;
 
 	public bool Dead=false;
 	public GameObject MuzzleFlash;

@@ -92,6 +92,7 @@ namespace UnityEngine
     {
         public const int DefaultRaycastLayers = -5;
         public static Vector3 gravity => new Vector3(0, -9.81f, 0);
+        const float Friction = 0.4f;
         static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>(), triggers = new HashSet<(Collider, Collider)>();
 
         internal static void Reset() { contacts.Clear(); triggers.Clear(); }
@@ -157,7 +158,13 @@ namespace UnityEngine
                         var v0 = rb.velocity;
                         float vn = Vector3.Dot(v0, n);
                         var imp = Vector3.zero;
-                        if (vn < 0) { rb.velocity -= n * vn; imp = n * (-vn * rb.mass); }
+                        if (vn < 0)
+                        {
+                            rb.velocity -= n * vn;
+                            imp = n * (-vn * rb.mass);
+                            var slide = rb.velocity - n * Vector3.Dot(rb.velocity, n);
+                            rb.velocity -= slide.magnitude > -vn * Friction ? slide.normalized * (-vn * Friction) : slide;
+                        }
                         string m = contacts.Contains((c, s)) ? "OnCollisionStay" : "OnCollisionEnter";
                         nc.Add((c, s));
                         Send(c, m, new Collision { impulse = imp, relativeVelocity = -v0, collider = s, rigidbody = sr, contacts = new[] { new ContactPoint { point = point, normal = n } } });
