@@ -1,5 +1,6 @@
-// Job 18: a road is extruded from its shape along its path, with its materials, caps and a mesh collider.
-using FluffyUnderware.Curvy;
+// Job 18: the scene's roads are extruded from their shape along their path, with their materials,
+// caps and a mesh collider, the tunnel with a reversed inner surface; Tester replaces an editor-built one.
+using System.Linq;
 using FluffyUnderware.Curvy.Generator;
 using FluffyUnderware.Curvy.Generator.Modules;
 using UnityEngine;
@@ -7,32 +8,53 @@ using Xunit;
 
 public class RoadTests
 {
+    static GameObject[] Meshes(CurvyGenerator g) => g.FindModules<CreateMesh>().Select(m => m.transform.GetChild(0).gameObject).ToArray();
+
     [Fact]
     public void WakeGeneratorBuildsRoad()
     {
-        Engine.Reset();
-        var path = new GameObject("Path").AddComponent<CurvySpline>();
-        path.Add(new Vector3(0, 0, 0), new Vector3(0, 0, 10), new Vector3(10, 0, 20));
-        var shape = new GameObject("Shape").AddComponent<CurvySpline>();
-        shape.Add(new Vector3(-1, 0, 0), new Vector3(0, 0.2f, 0), new Vector3(1, 0, 0));
-        Material a = new Material("A"), b = new Material("B"), cap = new Material("Cap");
-        var wake = new GameObject("Road").AddComponent<WakeGenerator>();
-        wake.TrackSpline = path; wake.RoadShape = shape; wake.RoadMat = new[] { a, b }; wake.CapMat = cap;
-        wake.Col = CGColliderEnum.Mesh; wake.Scale = 3;
-        for (int i = 0; i < 4; i++) Engine.Step(0.02f);
-
-        var meshes = wake.Generator.FindModules<CreateMesh>();
-        var road = meshes[0].transform.GetChild(0).gameObject;
-        var v = road.GetComponent<MeshFilter>().sharedMesh.vertices;
-        Assert.Equal((2 * 5 + 1) * 3, v.Length);
-        Assert.Equal(-3, v[0].x, 3);
-        Assert.Equal(new[] { a, b }, road.GetComponent<MeshRenderer>().sharedMaterials);
-        Assert.NotNull(road.GetComponent<MeshCollider>().sharedMesh);
-        var caps = meshes[1].transform.GetChild(0).gameObject;
-        Assert.Equal(cap, caps.GetComponent<MeshRenderer>().sharedMaterials[0]);
-        Assert.Equal(6, caps.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
+        World.Start();
+        World.Run(0.1f);
+        var wake = World.Find("Road").GetComponent<WakeGenerator>();
+        var meshes = Meshes(wake.Generator);
+        var v = meshes[0].GetComponent<MeshFilter>().sharedMesh.vertices;
+        Assert.Equal((2 * 5 + 1) * 4, v.Length);
+        Assert.Equal(new Vector3(58, 1, 0), v[0]);
+        Assert.Equal(wake.RoadMat, meshes[0].GetComponent<MeshRenderer>().sharedMaterials);
+        Assert.NotNull(meshes[0].GetComponent<MeshCollider>().sharedMesh);
+        Assert.Equal(wake.CapMat, meshes[1].GetComponent<MeshRenderer>().sharedMaterials[0]);
+        Assert.Equal(8, meshes[1].GetComponent<MeshFilter>().sharedMesh.vertices.Length);
 
         wake.Scale = 5; wake.SetScale();
         Assert.Equal(5, wake.Generator.FindModules<BuildShapeExtrusion>()[0].ScaleX);
+    }
+
+    [Fact]
+    public void TunnelAddsReversedInnerSurface()
+    {
+        World.Start();
+        World.Run(0.1f);
+        var meshes = Meshes(World.Find("Tunnel").GetComponent<WakeGeneratorHollow>().Generator);
+        Mesh outer = meshes[0].GetComponent<MeshFilter>().sharedMesh, inner = meshes[1].GetComponent<MeshFilter>().sharedMesh;
+        Assert.Equal(outer.vertices, inner.vertices);
+        var t = outer.triangles;
+        Assert.NotEmpty(t);
+        Assert.Equal(t.Select((_, i) => t[i - i % 3 + (3 - i % 3) % 3]), inner.triangles);
+        Assert.Equal("TunnelOuter", meshes[0].GetComponent<MeshRenderer>().sharedMaterials[0].name);
+        Assert.Equal("TunnelInner", meshes[1].GetComponent<MeshRenderer>().sharedMaterials[0].name);
+    }
+
+    [Theory, InlineData("Click"), InlineData("ClickHollow")]
+    public void TesterReplacesEditorBuiltGenerator(string tick)
+    {
+        World.Start();
+        World.Do("set Bridge Tester." + tick + " true");
+        World.Run(0.1f);
+        var bridge = World.Find("Bridge");
+        Assert.Null(bridge.GetComponent<CurvyGenerator>());
+        var road = Meshes(tick == "Click" ? bridge.GetComponent<WakeGenerator>().Generator : bridge.GetComponent<WakeGeneratorHollow>().Generator)[0];
+        Assert.Equal(new Vector3(117, 3, 0), road.transform.TransformPoint(road.GetComponent<MeshFilter>().sharedMesh.vertices[0]));
+        Assert.Equal("BridgeDeck", road.GetComponent<MeshRenderer>().sharedMaterials[0].name);
+        Assert.NotNull(road.GetComponent<MeshCollider>());
     }
 }
