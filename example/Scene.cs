@@ -139,6 +139,8 @@ public static class Scene
         c.SkidFxMin = 0.5f;
         c.SkidMaxIn = 3f;
         c.MaxVelocity = 5f + i;
+        c.Acceleration = 5f;
+        c.MaxAcceleration = 8f + i;
         c.GasLerp = 1f;
         return t;
     }
@@ -163,6 +165,8 @@ public static class Scene
         b.bWheel = Obj("BackWheel", t, new Vector3(0f, 0.15f, -0.35f)).transform;
         b.cSteer = Curve(0f, 1f, 0.6f);
         b.Speed = 8f + i * 2f;
+        b.Torque = 4f;
+        b.DistToGround = 0.3f;
         return t;
     }
 
@@ -170,7 +174,7 @@ public static class Scene
     {
         var v = Ride("Plane" + i, Vehicle.VehicleType.Plane, 100f, new Vector3(0f, 0.25f, 0f), new Vector3(1.5f, 0.6f, 1.5f), 0f, 0.05f);
         var p = v.mPlane = Add<PlaneScript>(v.gameObject);
-        p.maxLift = 1500f;
+        p.maxLift = 1100f;
         p.distToGround = 0.3f;
         p.Torque = 100f;
         p.Ground = 50f;
@@ -221,6 +225,8 @@ public static class Scene
         follow.Speed = 5f;
         follow.LerpAngle = 5f;
         follow.OffsetY = 0.86f;
+        follow.OffsetZ = -8.98f;
+        follow.MaxMaxDistance = 1.52f;
         follow.enabled = false;
         var fpsText = Add<TextMesh>(Obj("FPSText", cam.transform, new Vector3(0f, 0.3f, 1f)));
         Add<FPS>(cam).mText = fpsText;
@@ -305,8 +311,8 @@ public static class Scene
         Add<JoyStick>(m.JoyBack);
         Add<UIRotate>(Obj("CameraArea", gi));
         m.CarControlls = Obj("CarControls", gi, default, false);
-        m.slider = Add<Slider>(Obj("Throttle", m.CarControlls.transform));
         m.PlaneControlls = Obj("PlaneControls", gi, default, false);
+        m.slider = Add<Slider>(Obj("Throttle", m.PlaneControlls.transform));
         m.FireScopeButton = Obj("FireScopeButton", gi, default, false);
         m.ShopMenu = Obj("ShopMenu", canvas, default, false);
         m.ShopPrice = Label("Price", m.ShopMenu.transform);
