@@ -160,6 +160,7 @@ namespace UnityEngine
                         var imp = Vector3.zero;
                         if (vn < 0)
                         {
+                            if (ax == 1 && sign > 0) rb.angularVelocity = new Vector3(0, rb.angularVelocity.y, 0);
                             rb.velocity -= n * vn;
                             imp = n * (-vn * rb.mass);
                             var slide = rb.velocity - n * Vector3.Dot(rb.velocity, n);
