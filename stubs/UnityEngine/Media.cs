@@ -9,10 +9,10 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        public int samples, channels, frequency;
+        public int samples, frequency;
         public float length => frequency > 0 ? (float)samples / frequency : 0;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
     }
 
     public class AudioSource : Behaviour
@@ -101,12 +101,9 @@ namespace UnityEngine
     {
         Vector3[] verts = new Vector3[0];
         List<int[]> subs = new List<int[]> { new int[0] };
-        public Vector3[] normals = new Vector3[0];
-        public Vector2[] uv = new Vector2[0];
         public Color[] colors = new Color[0];
         public Bounds bounds;
         public Vector3[] vertices { get => verts; set { verts = value; RecalculateBounds(); } }
-        public int vertexCount => verts.Length;
         public int[] triangles { get => subs.SelectMany(s => s).ToArray(); set { subs = new List<int[]> { value }; RecalculateBounds(); } }
         public int subMeshCount
         {
@@ -114,20 +111,7 @@ namespace UnityEngine
             set { while (subs.Count < value) subs.Add(new int[0]); if (subs.Count > value) subs.RemoveRange(value, subs.Count - value); }
         }
         public void SetTriangles(int[] tris, int submesh) { if (submesh >= subs.Count) subMeshCount = submesh + 1; subs[submesh] = tris; RecalculateBounds(); }
-        public int[] GetTriangles(int submesh) => subs[submesh];
-        public void Clear() { verts = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; colors = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            foreach (var t in subs)
-                for (int i = 0; i + 2 < t.Length; i += 3)
-                {
-                    var f = Vector3.Cross(verts[t[i + 1]] - verts[t[i]], verts[t[i + 2]] - verts[t[i]]);
-                    n[t[i]] += f; n[t[i + 1]] += f; n[t[i + 2]] += f;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            normals = n;
-        }
+        public void Clear() { verts = new Vector3[0]; colors = new Color[0]; subs = new List<int[]> { new int[0] }; bounds = default; }
         public void RecalculateBounds()
         {
             if (verts.Length == 0) { bounds = default; return; }
@@ -151,13 +135,6 @@ namespace UnityEngine
     {
         public bool enabled = true;
         public Material[] sharedMaterials = new Material[0];
-        public Material[] materials { get => sharedMaterials; set => sharedMaterials = value; }
-        public Material sharedMaterial
-        {
-            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
-            set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
-        }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     }
     public class MeshRenderer : Renderer { }
 
@@ -166,9 +143,6 @@ namespace UnityEngine
         public int width, height;
         Color[] pixels;
         public Texture2D(int width, int height) { this.width = width; this.height = height; pixels = new Color[width * height]; }
-        public void SetPixel(int x, int y, Color c) => pixels[y * width + x] = c;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
-        public void Apply() { }
         static byte B(float v) => (byte)Math.Round(Mathf.Clamp01(v) * 255);
         public byte[] EncodeToPNG()
         {

@@ -36,7 +36,6 @@ namespace UnityEngine
                 hi = new Vector3(Math.Max(hi.x, p.x), Math.Max(hi.y, p.y), Math.Max(hi.z, p.z));
             }
         }
-        public Bounds bounds { get { Box(out var lo, out var hi); return new Bounds((lo + hi) * 0.5f, hi - lo); } }
     }
 
     public class BoxCollider : Collider
