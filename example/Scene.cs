@@ -224,9 +224,7 @@ public static class Scene
         var follow = Add<Follow>(cam);
         follow.Speed = 5f;
         follow.LerpAngle = 5f;
-        follow.OffsetY = 0.86f;
-        follow.OffsetZ = -8.98f;
-        follow.MaxMaxDistance = 1.52f;
+        follow.SetForChar();
         follow.enabled = false;
         var fpsText = Add<TextMesh>(Obj("FPSText", cam.transform, new Vector3(0f, 0.3f, 1f)));
         Add<FPS>(cam).mText = fpsText;

@@ -31,9 +31,9 @@ namespace UnityEngine
 
         internal static IEnumerable<T> Live<T>() where T : Component => all.ToArray().OfType<T>().Where(c => c.gameObject.inScene);
 
-        public static T FindObjectOfType<T>() where T : Object => all.ToArray().Where(c => c.gameObject.inScene).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => Live<Component>().OfType<T>().FirstOrDefault();
 
-        public static T[] FindObjectsOfType<T>() where T : Object => all.ToArray().Where(c => c.gameObject.inScene).OfType<T>().ToArray();
+        public static T[] FindObjectsOfType<T>() where T : Object => Live<Component>().OfType<T>().ToArray();
 
         public static void Destroy(Object o)
         {
@@ -45,8 +45,7 @@ namespace UnityEngine
             if (!o) return;
             if (o is GameObject g)
             {
-                bool was = g.activeInHierarchy;
-                if (was) g.Changed(true, false);
+                if (g.activeInHierarchy) g.Changed(true, false);
                 g.transform.parent?.children.Remove(g.transform);
                 g.Kill();
             }
@@ -175,7 +174,11 @@ namespace UnityEngine
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
-        public T GetComponentInParent<T>() => GetComponent<T>() != null || transform.parent == null ? GetComponent<T>() : transform.parent.gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>()
+        {
+            var c = GetComponent<T>();
+            return c != null || transform.parent == null ? c : transform.parent.gameObject.GetComponentInParent<T>();
+        }
 
         public static GameObject Find(string name) => Live<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
 
@@ -506,8 +509,7 @@ namespace UnityEngine
             Time.deltaTime = seconds;
             Each("Update");
             Tick(false);
-            foreach (var a in Object.Live<Animator>())
-                if (a.gameObject.inScene) a.gameObject.Send("OnAnimatorIK", 0);
+            foreach (var a in Object.Live<Animator>()) a.gameObject.Send("OnAnimatorIK", 0);
             Tick(true);
             var doomed = Object.pending.ToArray();
             Object.pending.Clear();
