@@ -42,9 +42,8 @@ public class MenuTests
     [Fact]
     public void PlayOfflineSpawnsWithMoneyAndGodMode()
     {
-        var main = World.Start();
-        World.Run(1);
-        var screen = World.Do("OnOffline");
+        var main = World.Offline();
+        var screen = World.Do();
         Assert.Contains("  GameInterface\n", screen);
         Assert.Contains(main.SpawnPoints, p => Vector3.Distance(p.position, Main.mPlayer.transform.position) < 1f);
         World.Run(1);
@@ -60,9 +59,7 @@ public class MenuTests
         // The next start the same day gives $5000 once.
         foreach (var money in new[] { "$15000", "$15000" })
         {
-            World.Start(keepSaved: true);
-            World.Run(1);
-            World.Do("OnOffline");
+            World.Offline(keepSaved: true);
             World.Run(4);
             Assert.Contains("Money: " + money + "\n", World.Do());
         }
@@ -71,9 +68,7 @@ public class MenuTests
     [Fact]
     public void MoneyIsAddedEvery120SecondsAndSaved()
     {
-        World.Start();
-        World.Run(1);
-        World.Do("OnOffline");
+        World.Offline();
         World.Run(110);
         Assert.Contains("Money: $10000\n", World.Do());
         World.Run(15);

@@ -8,9 +8,7 @@ public class MovementTests
 {
     static Main Play(int vehicle = 0)
     {
-        var m = World.Start();
-        World.Run(1);
-        World.Do("OnOffline");
+        var m = World.Offline();
         World.Run(0.1f);
         m.VehicleID = vehicle;
         return m;

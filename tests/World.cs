@@ -38,6 +38,15 @@ public static class World
         return main;
     }
 
+    // Offline play, pressed once the start has found no server, as a player would.
+    public static Main Offline(bool keepSaved = false)
+    {
+        var main = Start(keepSaved: keepSaved);
+        Run(1);
+        Host.Execute("OnOffline");
+        return main;
+    }
+
     public static string Do(params string[] commands)
     {
         foreach (var c in commands) Host.Execute(c);
