@@ -149,6 +149,31 @@ public static class Host
         foreach (var n in UnityEngine.Object.FindObjectsOfType<Name>())
             if (n.mMesh != null && n.mMesh.text != "")
                 s.Append("name tag \"" + n.mMesh.text + "\" over " + n.name + " at " + n.transform.position + "\n");
+        var me = global::Main.mPlayer;
+        if (me != null) s.Append("player turn " + me.transform.eulerAngles + "\n");
+        if (m.mCar != null) s.Append("vehicle turn " + m.mCar.transform.eulerAngles + "\n");
+        foreach (var c in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(c => c is BetterRotate || c is Mover || c is Rotor || c is Fallout))
+            s.Append(c.GetType().Name + " " + c.name + " at " + c.transform.position + " turn " + c.transform.eulerAngles +
+                     (c is Fallout ? (c.GetComponent<Rigidbody>().isKinematic ? " held" : " loose") : "") + "\n");
+        if (me != null && me.hasWeapon) s.Append("muzzle flash " + (me.MuzzleFlash.activeSelf ? "lit" : "dark") + "\n");
+        if (UIRotate.ScopedIn)
+        {
+            var aim = m.ScopeCam.transform;
+            s.Append("scope aims along " + aim.forward + (Physics.Raycast(new Ray(aim.position, aim.forward), out var hit) ? " at " + hit.transform.name + " " + hit.point : "") + "\n");
+        }
+        foreach (var e in UnityEngine.Object.FindObjectsOfType<DeadParticle>())
+            s.Append("effect " + e.name + " at " + e.transform.position + "\n");
+        foreach (var lod in UnityEngine.Object.FindObjectsOfType<FakeLOD>())
+            s.Append("hidden by FakeLOD: " + string.Join(", ", lod.List.Where(t => !t.gameObject.activeSelf).Select(t => t.name)) + "\n");
+        foreach (var fps in UnityEngine.Object.FindObjectsOfType<FPS>())
+            s.Append("FPS text \"" + fps.mText.text + "\"\n");
+        foreach (var f in UnityEngine.Object.FindObjectsOfType<MeshFilter>().Where(f => f.sharedMesh != null && f.sharedMesh.vertices.Length > 0))
+        {
+            var root = f.transform;
+            while (root.parent != null) root = root.parent;
+            s.Append("mesh " + (root != f.transform ? root.name + "/" : "") + f.name + ": " + f.sharedMesh.vertices.Length + " vertices, materials " +
+                     string.Join(", ", f.GetComponent<Renderer>().sharedMaterials.Select(x => x?.name)) + (f.GetComponent<Collider>() != null ? ", with collider" : "") + "\n");
+        }
         return s.ToString();
     }
 

@@ -150,7 +150,7 @@ public static class Scene
         var v = Ride("Bike" + i, Vehicle.VehicleType.Bike, 1f, new Vector3(0f, 0.25f, 0f), new Vector3(0.2f, 0.6f, 0.8f), 1f, 3f);
         var b = v.mBike = Add<Bike>(v.gameObject);
         var t = v.transform;
-        Sound(v.gameObject, "BikeEngine", true);
+        Sound(v.gameObject, "BikeEngine", true).playOnAwake = true;
         b.Seat = Obj("Seat", t, new Vector3(0f, 0.4f, -0.1f)).transform;
         b.rHand = Obj("RightGrip", t, new Vector3(0.15f, 0.6f, 0.25f)).transform;
         b.lHand = Obj("LeftGrip", t, new Vector3(-0.15f, 0.6f, 0.25f)).transform;
@@ -339,7 +339,7 @@ public static class Scene
         push.Force = 2000f;
         push.PForce = 500f;
         Add<Billboard>(Obj("Billboard", null, new Vector3(-10f, 3f, 10f)));
-        var crate = Obj("Crate", null, new Vector3(0f, 1.5f, 15f));
+        var crate = Obj("Crate", null, new Vector3(0f, 3f, 15f));
         Box(crate, default, Vector3.one);
         Body(crate, 1f, 0.5f, 0.5f).isKinematic = true;
         Add<Fallout>(crate);

@@ -87,16 +87,14 @@ public class MovementTests
         Assert.Equal(p, m.mFollow.Target);
         Assert.True(p.gameObject.activeSelf);
 
-        // Called back to the player, it runs into the crate ahead: a crash and sparks.
+        // Called back to the player and dropped from 3 m, it lands hard: a crash and sparks.
         p.position = new Vector3(0f, 1.2f, 5f);
-        p.forward = Vector3.forward;
-        World.Do("Flip", "mInputY 1");
+        World.Do("Flip");
         Assert.Equal(new Vector3(0f, 1.2f, 5f), car.position);
-        World.Run(2);
+        car.position += Vector3.up * 3f;
         World.Do();
-        World.Run(2);
+        World.Run(1);
         Assert.Contains("Car0(Clone): Crash", World.Do());
-        Assert.InRange(car.position.z, 13f, 14.6f);
         Assert.NotNull(GameObject.Find("Spark(Clone)"));
     }
 

@@ -87,7 +87,7 @@ namespace GameServer
                         var ub = new StringBuilder("Update\n" + ++updateNo);
                         foreach (var o in players.Values)
                         {
-                            if (from.Equals(o.From) || o.Room != room || o.State == null) continue;
+                            if (from.Equals(o.From) || o.Room != room || o.State == null || (me.Seen - o.Seen).TotalSeconds > 1) continue;
                             double dx = o.X - me.X, dy = o.Y - me.Y, dz = o.Z - me.Z;
                             if (dx * dx + dy * dy + dz * dz <= me.View) ub.Append("\n" + o.Id + ":" + o.State);
                         }

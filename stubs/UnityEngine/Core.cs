@@ -199,6 +199,7 @@ namespace UnityEngine
                     if (disable) Engine.routines.RemoveAll(r => r.owner == m);
                     Engine.Call(m, disable ? "OnDisable" : "OnEnable");
                 }
+                else if (enable && c is AudioSource a && a.enabled && a.playOnAwake) a.Play();
             foreach (var child in transform.children.ToArray())
                 if (child.gameObject.active) child.gameObject.Changed(disable, enable);
         }

@@ -20,7 +20,7 @@ namespace UnityEngine
         public static List<string> Heard = new List<string>();
         public AudioClip clip;
         public float volume = 1, pitch = 1;
-        public bool loop;
+        public bool loop, playOnAwake;
         bool playing; float started;
         public bool isPlaying => playing && clip != null && (loop || Time.time - started < clip.length);
         void Hear(AudioClip c) => Heard.Add(gameObject.name + ": " + (c != null ? c.name : "(none)"));
