@@ -141,15 +141,14 @@ public static class Host
         AudioSource.Heard.Clear();
         var cam = Camera.main;
         s.Append("camera: " + (cam == null ? "shop or scope" : cam.name + " at " + cam.transform.position) + "\n");
-        if (global::Main.mPlayer != null)
-            s.Append("player: " + global::Main.mPlayer.name + " at " + global::Main.mPlayer.transform.position + (global::Main.mPlayer.Dead ? " dead" : "") +
-                     (global::Main.mPlayer.hasWeapon ? " holding " + global::Main.mPlayer.Weapon.name : "") + "\n");
+        var me = global::Main.mPlayer;
+        if (me != null)
+            s.Append("player: " + me.name + " at " + me.transform.position + (me.Dead ? " dead" : "") + (me.hasWeapon ? " holding " + me.Weapon.name : "") + "\n");
         if (m.mCar != null)
             s.Append("vehicle: " + m.mCar.name + " at " + m.mCar.transform.position + (m.inCar ? " (in it)" : "") + "\n");
         foreach (var n in UnityEngine.Object.FindObjectsOfType<Name>())
             if (n.mMesh != null && n.mMesh.text != "")
                 s.Append("name tag \"" + n.mMesh.text + "\" over " + n.name + " at " + n.transform.position + "\n");
-        var me = global::Main.mPlayer;
         if (me != null) s.Append("player turn " + me.transform.eulerAngles + "\n");
         if (m.mCar != null) s.Append("vehicle turn " + m.mCar.transform.eulerAngles + "\n");
         foreach (var c in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Where(c => c is BetterRotate || c is Mover || c is Rotor || c is Fallout))
