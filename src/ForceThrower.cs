@@ -17,7 +17,7 @@ public class ForceThrower : MonoBehaviour
                 other.attachedRigidbody.velocity *= StopForce;
             }
 
-            if (other.attachedRigidbody.gameObject.GetComponent<Vehicle>().vehicle == Vehicle.VehicleType.Bike)
+            if (other.attachedRigidbody.gameObject.GetComponent<Vehicle>() != null && other.attachedRigidbody.gameObject.GetComponent<Vehicle>().vehicle == Vehicle.VehicleType.Bike)
             {
                 other.attachedRigidbody.AddForce(transform.parent.up * Force * 0.5f);
             }

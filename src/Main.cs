@@ -243,7 +243,7 @@ public class Main : MonoBehaviour
             Chat[0] = Chat[1];
             Chat[1] = Chat[2];
             Chat[2] = Chat[3];
-            Chat[3] = ColorTags[UnityEngine.Random.Range(0, 4)] + PlayerName + ": " + ColorEnder + Message;
+            Chat[3] = ColorTags[UnityEngine.Random.Range(0, ColorTags.Length)] + PlayerName + ": " + ColorEnder + Message;
 
             ChatBox.text = Chat[0] + "\n" + Chat[1] + "\n" + Chat[2] + "\n" + Chat[3];
 
@@ -799,7 +799,7 @@ public class Main : MonoBehaviour
             if (mCar.transform.position.y < 0)
             {
                 mPlayer.transform.parent = null;
-                Destroy(mCar);
+                Destroy(mCar.gameObject);
             }
         }
 
@@ -1278,7 +1278,7 @@ public class Main : MonoBehaviour
 
         if (ShopCategory == 0)
         {//Car
-            if (Money > ShopCarsPrice[ShopItem])
+            if (Money >= ShopCarsPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
                 Vector3 Pos = new Vector3();
@@ -1315,7 +1315,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 1)
         {//Bike
-            if (Money > ShopBikesPrice[ShopItem])
+            if (Money >= ShopBikesPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
 
@@ -1355,7 +1355,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 2)
         {//Plane
-            if (Money > ShopPlanesPrice[ShopItem])
+            if (Money >= ShopPlanesPrice[ShopItem])
             {
                 mPlayer.transform.parent = null;
 
@@ -1403,7 +1403,7 @@ public class Main : MonoBehaviour
         }
         else if (ShopCategory == 3)
         {//Weapon
-            if (Money > ShopWeaponsPrice[ShopItem])
+            if (Money >= ShopWeaponsPrice[ShopItem])
             {
                 DecreaseMoney(ShopWeaponsPrice[ShopItem]);
                 mPlayer.SetWeapon(Instantiate(Weapons[ShopItem]), ShopItem);

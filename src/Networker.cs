@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -94,9 +95,10 @@ public class Networker : MonoBehaviour
                 }
             }
         }
+        lock (lastMessages)
         if (lastMessages.Count > 0)
         {
-            for (int p = 0; p < lastMessages.Count; p++)
+            while (lastMessages.Count > 0)
             {
                 try
                 {
@@ -137,7 +139,7 @@ public class Networker : MonoBehaviour
                                 int TotalCount = 0;
                                 mMain.Ping.text = "" + (int)((Time.realtimeSinceStartup-Main.synTime) * 1000.0f) + "MS";
                                 int PlayerCount = int.Parse(splitMessage[1]);
-                                if(PlayerCount < 150)
+                                if(PlayerCount < 100)
                                 {
                                     mMain.PlayerCount.color = Color.green;
                                 }
@@ -166,7 +168,7 @@ public class Networker : MonoBehaviour
                                     mMain.Servers[i - 1].SetActive(true);
                                     Text count = mMain.Servers[i - 1].transform.FindChild("Count").GetComponent<Text>();
                                     count.text = stuff[2] + "/100";
-                                    if (size < 150)
+                                    if (size < 100)
                                     {
                                         count.color = Color.green;
                                     }
@@ -280,7 +282,7 @@ public class Networker : MonoBehaviour
                     if (player.vname.mMesh != null)
                         player.vname.mMesh.text = player.Name;
                     else
-                        player.pname.mName = player.Name;
+                        player.vname.mName = player.Name;
                 }
 
                 string vstate = scanner.nextString();
@@ -333,7 +335,7 @@ public class Networker : MonoBehaviour
                     if (player.vname.mMesh != null)
                         player.vname.mMesh.text = player.Name + "'s Vehicle";
                     else
-                        player.pname.mName = player.Name + "'s Vehicle";
+                        player.vname.mName = player.Name + "'s Vehicle";
                     if (player.pname.mMesh != null)
                         player.pname.mMesh.text = player.Name;
                     else
@@ -440,6 +442,9 @@ public class Networker : MonoBehaviour
     public void postUpdate()
     {
         MessageNumber++;
+        // Numbers are written with the invariant culture, as the scanner reads them, whatever the locale.
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
 
         StringBuilder messageBuilder = new StringBuilder();
 
@@ -465,7 +470,7 @@ public class Networker : MonoBehaviour
 
         messageBuilder.Append(':');
 
-        messageBuilder.Append(Main.ChatText);
+        messageBuilder.Append(Main.ChatText.Replace(":", string.Empty));
 
         messageBuilder.Append(':');
 
@@ -635,6 +640,7 @@ public class Networker : MonoBehaviour
             }
         }
         string message = messageBuilder.ToString();
+        Thread.CurrentThread.CurrentCulture = culture;
         byte[] packager = Encoding.UTF8.GetBytes(message);
         client.Send(packager, packager.Length);
     }
@@ -710,7 +716,8 @@ public class Networker : MonoBehaviour
 
                 String message = Encoding.UTF8.GetString(messageBytes);
                 
-                lastMessages.Add(message);
+                lock (lastMessages)
+                    lastMessages.Add(message);
                 hasMessage = true;
             }
         }
@@ -729,14 +736,14 @@ public class Networker : MonoBehaviour
 
         public Vector3 nextVector3()
         {
-            Vector3 toReturn = new Vector3(float.Parse(Data[e]), float.Parse(Data[e + 1]), float.Parse(Data[e + 2]));
+            Vector3 toReturn = new Vector3(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture), float.Parse(Data[e + 2], CultureInfo.InvariantCulture));
             e += 3;
             return toReturn;
         }
 
         public Vector2 nextVector2()
         {
-            Vector2 toReturn = new Vector2(float.Parse(Data[e]), float.Parse(Data[e + 1]));
+            Vector2 toReturn = new Vector2(float.Parse(Data[e], CultureInfo.InvariantCulture), float.Parse(Data[e + 1], CultureInfo.InvariantCulture));
             e += 2;
             return toReturn;
         }
@@ -750,7 +757,7 @@ public class Networker : MonoBehaviour
 
         public float nextFloat()
         {
-            float toReturn = float.Parse(Data[e]);
+            float toReturn = float.Parse(Data[e], CultureInfo.InvariantCulture);
             e++;
             return toReturn;
         }

@@ -76,7 +76,7 @@ public class PlaneScript : MonoBehaviour
     {
         RaycastHit hit;
         Physics.Raycast(transform.position + (Vector3.up * 0.1f), -Vector3.up, out hit);
-        if (hit.distance < distToGround && hit.rigidbody != rb)
+        if (hit.collider != null && hit.distance < distToGround && hit.rigidbody != rb)
         {
             return true;
         }

@@ -22,6 +22,7 @@ public class Rotor : MonoBehaviour {
 	void OnEnable () {
 		Home = transform.rotation;
 		Offset = Quaternion.Euler (Offsete);
+		Going = true;
 	}
 
 	void OnDisable ()
@@ -35,7 +36,8 @@ public class Rotor : MonoBehaviour {
 			transform.rotation=Quaternion.Slerp(Home,Offset,(Time.time-lastStill)/LerpSpeed);
 		} 
 		else if(Going==true) {
-			// Going stays false until the coroutine finishes, so only one hold runs at a time.
+			// Going stays false until the coroutine finishes (or OnEnable, as deactivating the object
+			// stops the coroutine), so only one hold runs at a time.
 			Going=false;
 				StartCoroutine(Goinge());
 		}

@@ -53,9 +53,10 @@ public class Tester : MonoBehaviour
             // Only ScaleX of the first BuildShapeExtrusion is carried over.
             lWake.Scale = oldG.FindModules<BuildShapeExtrusion>(false)[0].ScaleX;
 
-			// The path spline is moved out before the destroy; otherwise it would be deleted along
-			// with this object's children.
+			// The path and shape splines are moved out before the destroy; otherwise they would be
+			// deleted along with this object's children.
 			InputSplinePath.transform.parent = lWake.transform;
+			InputSplineShape.transform.parent = lWake.transform;
 
 			newMesh.transform.parent=oldG.transform.parent;
 			// DestroyImmediate is used because Destroy is not allowed in edit mode.

@@ -133,6 +133,7 @@ public class WakeGenerator : MonoBehaviour
 
 			bExtrude.ScaleUniform = true;
 			bExtrude.ScaleX = Scale;
+			Generator.Refresh();
 
 		}
 	}

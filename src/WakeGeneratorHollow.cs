@@ -130,6 +130,7 @@ public class WakeGeneratorHollow : MonoBehaviour
 
 			bExtrude.ScaleUniform = true;
 			bExtrude.ScaleX = Scale;
+			Generator.Refresh();
 
 		}
 	}

@@ -161,6 +161,10 @@ public class MovementTests
         Assert.Equal(-1f, m.mCar.mPlane.InputAxis.y);
         Assert.Contains("Throttle = 0.279\n", World.Do("SliderDisabled"));
         Assert.Equal(0f, m.mCar.mPlane.InputAxis.y);
+
+        plane.position = new Vector3(500, 50, 0);
+        World.Run(0.04f);
+        Assert.False(m.mCar.mPlane.Grounded);
     }
 
     [Fact]

@@ -90,6 +90,7 @@ public class OnlineTests
         }
     }
 
+    // Bob's game runs under a locale with a decimal comma.
     [Fact]
     public void TwoGamesSeeEachOtherAndChat()
     {
@@ -97,11 +98,12 @@ public class OnlineTests
         server.Start();
         var other = Process.Start(new ProcessStartInfo("mono", "\"" + new System.Uri(typeof(Host).Assembly.CodeBase).LocalPath + "\" 127.0.0.1 " + server.Ports[0])
         {
-            UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+            UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+            EnvironmentVariables = { ["LC_ALL"] = "de_DE.UTF-8" }
         });
         try
         {
-            other.StandardInput.Write("set NameField InputField.text Bob\nOnNameChange\nwait 1\nOnServerPressed 0\nFinalizeSpawn\nOnChat\n" +
+            other.StandardInput.Write("set NameField InputField.text Bob\nOnNameChange\nwait 1\nOnServerPressed 0\nFinalizeSpawn\nstick 0.5 1\nwait 0.3\nstick 0 0\nOnChat\n" +
                                       "wait 2\nEnterChat\nkeyboard hi from Bob\nwait 5\nshow\n");
             other.StandardInput.Close();
             World.Start(server.Ports[0]);

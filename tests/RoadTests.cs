@@ -25,8 +25,8 @@ public class RoadTests
         Assert.Equal(wake.CapMat, meshes[1].GetComponent<MeshRenderer>().sharedMaterials[0]);
         Assert.Equal(8, meshes[1].GetComponent<MeshFilter>().sharedMesh.vertices.Length);
 
-        wake.Scale = 5; wake.SetScale();
-        Assert.Equal(5, wake.Generator.FindModules<BuildShapeExtrusion>()[0].ScaleX);
+        wake.Scale = 2; wake.SetScale();
+        Assert.Equal(new Vector3(56, 1, 0), meshes[0].GetComponent<MeshFilter>().sharedMesh.vertices[0]);
     }
 
     [Fact]
@@ -34,7 +34,8 @@ public class RoadTests
     {
         World.Start();
         World.Run(0.1f);
-        var meshes = Meshes(World.Find("Tunnel").GetComponent<WakeGeneratorHollow>().Generator);
+        var tunnel = World.Find("Tunnel").GetComponent<WakeGeneratorHollow>();
+        var meshes = Meshes(tunnel.Generator);
         Mesh outer = meshes[0].GetComponent<MeshFilter>().sharedMesh, inner = meshes[1].GetComponent<MeshFilter>().sharedMesh;
         Assert.Equal(outer.vertices, inner.vertices);
         var t = outer.triangles;
@@ -42,12 +43,16 @@ public class RoadTests
         Assert.Equal(t.Select((_, i) => t[i - i % 3 + (3 - i % 3) % 3]), inner.triangles);
         Assert.Equal("TunnelOuter", meshes[0].GetComponent<MeshRenderer>().sharedMaterials[0].name);
         Assert.Equal("TunnelInner", meshes[1].GetComponent<MeshRenderer>().sharedMaterials[0].name);
+
+        tunnel.Scale = 2; tunnel.SetScale();
+        Assert.Equal(new Vector3(84, 1, 0), meshes[0].GetComponent<MeshFilter>().sharedMesh.vertices[0]);
     }
 
     [Theory, InlineData("Click"), InlineData("ClickHollow")]
     public void TesterReplacesEditorBuiltGenerator(string tick)
     {
         World.Start();
+        World.Find("RoadShape").transform.parent = World.Find("Bridge").transform;
         World.Do("set Bridge Tester." + tick + " true");
         World.Run(0.1f);
         var bridge = World.Find("Bridge");
