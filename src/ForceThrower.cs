@@ -17,7 +17,8 @@ public class ForceThrower : MonoBehaviour
                 other.attachedRigidbody.velocity *= StopForce;
             }
 
-            if (other.attachedRigidbody.gameObject.GetComponent<Vehicle>() != null && other.attachedRigidbody.gameObject.GetComponent<Vehicle>().vehicle == Vehicle.VehicleType.Bike)
+            Vehicle vehicle = other.attachedRigidbody.gameObject.GetComponent<Vehicle>();
+            if (vehicle != null && vehicle.vehicle == Vehicle.VehicleType.Bike)
             {
                 other.attachedRigidbody.AddForce(transform.parent.up * Force * 0.5f);
             }
