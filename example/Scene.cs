@@ -316,7 +316,7 @@ public static class Scene
         m.ShopPrice = Label("Price", m.ShopMenu.transform);
         m.RewardButton = Obj("RewardButton", m.ShopMenu.transform, default, false);
 
-        // World props (job 17)
+        // World props
         var lod = Add<FakeLOD>(Obj("FakeLOD", null, new Vector3(-20f, 1f, -20f)));
         lod.List = new[] { Obj("NearTree", null, new Vector3(-25f, 1f, -20f)).transform, Obj("FarTower", null, new Vector3(-60f, 1f, -20f)).transform };
         var platform = Obj("MovingPlatform", null, new Vector3(-40f, 2f, 0f));
@@ -344,7 +344,7 @@ public static class Scene
         Body(crate, 1f, 0.5f, 0.5f).isKinematic = true;
         Add<Fallout>(crate);
 
-        // Roads (job 18)
+        // Roads
         var shape = Spline("RoadShape", null, new Vector3(0f, -10f, 0f), new Vector3(-2f, 0f, 0f), new Vector3(-2f, 0.2f, 0f), new Vector3(2f, 0.2f, 0f), new Vector3(2f, 0f, 0f));
         var road = Add<WakeGenerator>(Obj("Road"));
         road.TrackSpline = Spline("RoadPath", road.transform, new Vector3(60f, 1f, 0f), default, new Vector3(0f, 0f, 40f), new Vector3(20f, 0f, 60f));

@@ -3,7 +3,7 @@ using UnityEngine;
 public class PlaneScript : MonoBehaviour
 {
 
-    //OptionD (SELECTED) : Dynamic lift kicks in at full power once banked at 90 degrees. Meaning the plane has to bank a lot to keep flying.       
+    //Dynamic lift kicks in at full power once banked at 90 degrees. Meaning the plane has to bank a lot to keep flying.       
 
     Rigidbody rb;
     public float turnBooster = 0.01f;

@@ -1,4 +1,4 @@
-// Jobs 3, 4, 5, 14 and 16: the player's name, graphics settings, playing offline, money, and follow, rate, share.
+// The player's name, graphics settings, playing offline, money, and follow, rate, share.
 using System;
 using System.IO;
 using System.Linq;

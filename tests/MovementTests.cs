@@ -1,4 +1,4 @@
-// Jobs 8 and 9: walking, jumping and looking around; calling, entering, driving, riding and flying
+// Walking, jumping and looking around; calling, entering, driving, riding and flying
 // the vehicles, and a vehicle that falls below the world.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 1, 2, 6 and 7: the server list, a lost server, joining, and other players, against the
+// The server list, a lost server, joining, and other players, against the
 // game server stand-in on this machine.
 using System.Diagnostics;
 using System.Net;

@@ -1,4 +1,4 @@
-// Job 18: the scene's roads are extruded from their shape along their path, with their materials,
+// The scene's roads are extruded from their shape along their path, with their materials,
 // caps and a mesh collider, the tunnel with a reversed inner surface; Tester replaces an editor-built one.
 using System.Linq;
 using FluffyUnderware.Curvy.Generator;
