@@ -65,8 +65,7 @@ public class Bike : MonoBehaviour
 
         Vector3 mInverse = transform.InverseTransformDirection(mRigidbody.velocity);
    
-        float Vel = 0;
-        Vel = mInverse.z;
+        float Vel = mInverse.z;
 
         fWHeel.Rotate(fWHeel.right, Vel * WheelSpeed);
 
@@ -82,22 +81,19 @@ public class Bike : MonoBehaviour
 
         if(InputAxis.y == 1)
         {
-            GasBurning = Mathf.Lerp(GasBurning, (float)mRigidbody.velocity.magnitude, GasLerp);
+            GasBurning = Mathf.Lerp(GasBurning, mRigidbody.velocity.magnitude, GasLerp);
         }
         else
         {
             GasBurning = Mathf.Lerp(GasBurning, 0.0f, GasLerp);
         }
 
-        audioSource.volume = (float)GasBurning / 5f;
+        audioSource.volume = GasBurning / 5f;
 
         Vel = Mathf.Clamp(Vel, 0, MaxVelocity);
         Vector3 force = transform.forward * Speed * LerpedInputAxis.y;
         mRigidbody.AddForce(force);
-        Vector3 normal = transform.right;
         //Slipping
-        var relativeVelocity = Vector3.Dot(mRigidbody.velocity, normal);
-        Vector3 Slipping = mRigidbody.velocity * relativeVelocity;
         mRigidbody.velocity -= transform.right * mInverse.x * Slip;
 
         Lean = Mathf.Lerp(Lean, LerpedInputAxis.x * -20.0f, 0.1f);

@@ -211,8 +211,7 @@ public class Car : MonoBehaviour
                     SkidMarked = true;
                     mDrift.pitch = (tmpPitch);
                     mDrift.volume = Mathf.Clamp(scaleVolm, 0f, 0.5f);
-                    Vector3 rr = hit.point;
-                    WheelSkids[i] = Skid.AddSkidMark(rr, hit.normal, scaleVolm, WheelSkids[i]);
+                    WheelSkids[i] = Skid.AddSkidMark(hit.point, hit.normal, scaleVolm, WheelSkids[i]);
                 }
                 else
                 {
@@ -248,8 +247,7 @@ public class Car : MonoBehaviour
         }
 
         normal.Normalize();
-        Vector3 forward = new Vector3();
-        forward = Vector3.Cross(transform.right, normal).normalized;
+        Vector3 forward = Vector3.Cross(transform.right, normal).normalized;
         if (PointsContact == 4)
         {
             if (Physics.Raycast(transform.position + transform.up * 0.2f, -transform.up, out hit, 0.3f, layerMask))
@@ -283,7 +281,7 @@ public class Car : MonoBehaviour
                 }
 
                 mRigidbody.AddForce(finalVelocity * mRigidbody.mass);
-                GasBurning = Mathf.Lerp(GasBurning, (float)mRigidbody.velocity.magnitude, GasLerp * Time.deltaTime);
+                GasBurning = Mathf.Lerp(GasBurning, mRigidbody.velocity.magnitude, GasLerp * Time.deltaTime);
             }
             else
             {
@@ -333,8 +331,8 @@ public class Car : MonoBehaviour
             mRigidbody.AddTorque(transform.right * TorqueAxis.y * 0.2f);
         }
 
-        mEngine.volume = Mathf.Lerp(0.0f, 0.1f, Mathf.Clamp01((float)GasBurning / MaxVolumeVel));
-        mEngine.pitch = Mathf.Lerp(0.6f, 0.8f, Mathf.Clamp01((float)GasBurning / MaxVolumeVel));
+        mEngine.volume = Mathf.Lerp(0.0f, 0.1f, Mathf.Clamp01(GasBurning / MaxVolumeVel));
+        mEngine.pitch = Mathf.Lerp(0.6f, 0.8f, Mathf.Clamp01(GasBurning / MaxVolumeVel));
 
         if (SkidMarked)
         {
@@ -353,10 +351,6 @@ public class Car : MonoBehaviour
         //slipping section
         if (WheelStatus[0] == true && WheelStatus[1] == true && WheelStatus[2] == true && WheelStatus[3] == true)
         {
-            Vector3 myNormal = Vector3.Cross(forward, normal).normalized;
-            var relativeVelocity = Vector3.Dot(mRigidbody.velocity, myNormal);
-            Vector3 Slipping = mRigidbody.velocity * relativeVelocity;
-
             mRigidbody.velocity -= transform.right * mInverse.x * SlipLerp;
         }
 
@@ -401,8 +395,8 @@ public class Car : MonoBehaviour
 
             for (int i = 0; i < col.contacts.Length; i++)
             {
-                Transform rr = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity) as Transform;
-                rr.transform.forward = -transform.forward;
+                Transform spark = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity);
+                spark.forward = -transform.forward;
             }
         }
     }
@@ -423,8 +417,8 @@ public class Car : MonoBehaviour
 
             for (int i = 0; i < col.contacts.Length; i++)
             {
-                Transform rr = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity) as Transform;
-                rr.transform.forward = -transform.forward;
+                Transform spark = Instantiate(mSpark, col.contacts[i].point, Quaternion.identity);
+                spark.forward = -transform.forward;
             }
         }
     }

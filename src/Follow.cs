@@ -66,10 +66,9 @@ public class Follow : MonoBehaviour
         {
             R1 = new GameObject("R1");
             R2 = new GameObject("R2");
-            Transform tR1 = R1.transform;
             Vector3 oldPos = transform.position;
             R2.transform.position = oldPos;
-            tR1.position = oldPos;
+            R1.transform.position = oldPos;
         }
         Target = Car;
         CenterCamera();

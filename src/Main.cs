@@ -386,7 +386,7 @@ public class Main : MonoBehaviour
                     EnterVehicleButton.SetActive(false);
                 }
 
-                Vector3 forward = base.transform.TransformDirection(new Vector3(JoyStick.InputAxis.x, 0f, JoyStick.InputAxis.y));
+                Vector3 forward = transform.TransformDirection(new Vector3(JoyStick.InputAxis.x, 0f, JoyStick.InputAxis.y));
                 forward.y = 0f;
                 mPlayer.Dir = forward.normalized * JoyStick.InputAxis.magnitude;
                 mPlayer.InputAxis = JoyStick.InputAxis;
@@ -547,7 +547,7 @@ public class Main : MonoBehaviour
 
         Menu.SetActive(false);
         Choose.SetActive(true);
-        Transform NewChar = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation) as Transform;
+        Transform NewChar = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation);
         mPlayer = NewChar.gameObject.GetComponent<Player>();
     }
 
@@ -559,7 +559,7 @@ public class Main : MonoBehaviour
         CharacterID = Mathf.Clamp(CharacterID, 0, Characters.Length - 1);
 
         Destroy(mPlayer.gameObject);
-        Transform NewChar = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation) as Transform;
+        Transform NewChar = Instantiate(Characters[CharacterID], ChoosePoint.transform.position, ChoosePoint.transform.rotation);
         mPlayer = NewChar.gameObject.GetComponent<Player>();
     }
 
@@ -743,7 +743,7 @@ public class Main : MonoBehaviour
         GameInterface.SetActive(true);
         Menu.SetActive(false);
         var SpawnNumber = UnityEngine.Random.Range(0, SpawnPoints.Length);
-        var newPlayer = Instantiate(Characters[CharacterID], SpawnPoints[SpawnNumber].position, SpawnPoints[SpawnNumber].rotation) as Transform;
+        var newPlayer = Instantiate(Characters[CharacterID], SpawnPoints[SpawnNumber].position, SpawnPoints[SpawnNumber].rotation);
         mFollow.Retarget(newPlayer);
         mFollow.enabled = true;
         mPlayer = newPlayer.gameObject.GetComponent<Player>();

@@ -217,8 +217,7 @@ public class Networker : MonoBehaviour
     {
         for (int i = 2; i < splitMessage.Length; i++)
         {
-            string id = splitMessage[i];
-            scanner.setData(id.Split(':'));
+            scanner.setData(splitMessage[i].Split(':'));
             int pid = scanner.nextInt();
             string name = scanner.nextString();
             string chat = scanner.nextString();

@@ -125,9 +125,9 @@ public class Player : MonoBehaviour
 		RaycastHit lHit;
 		Ray lRay = new Ray (transform.position + transform.forward * .2f + Vector3.up * 0.41f, transform.forward);
 		if (Physics.Raycast (lRay, out lHit)) {
-			Transform lHit2=Instantiate (Hit) as Transform;
-			lHit2.position = lHit.point;
-			lHit2.forward = lHit.normal;
+			Transform lImpact=Instantiate (Hit);
+			lImpact.position = lHit.point;
+			lImpact.forward = lHit.normal;
 			// The impact effect is spawned before this check, so impacts still show when there is
 			// no local player.
 			if(Main.mPlayer==null)
@@ -150,9 +150,9 @@ public class Player : MonoBehaviour
 		RaycastHit lHit;
 		Ray lRay = new Ray (transform.position + Vector3.up * 0.4f, SniperDirection);
 		if (Physics.Raycast (lRay, out lHit)) {
-			Transform lHit2=Instantiate (Hit) as Transform;
-			lHit2.position = lHit.point;
-			lHit2.forward = lHit.normal;
+			Transform lImpact=Instantiate (Hit);
+			lImpact.position = lHit.point;
+			lImpact.forward = lHit.normal;
 			
 			if (lHit.rigidbody != null && lHit.rigidbody.gameObject.GetComponent<Fallout>()!=null)
 			{

@@ -18,10 +18,8 @@ public class UIRotate : MonoBehaviour, IDragHandler, IPointerUpHandler, IPointer
 	}
     public virtual void OnDrag(PointerEventData ped)
     {
-		Vector2 lDelt;
-		lDelt = ped.delta;
-        InputAxis.x = lDelt.x;
-        InputAxis.y = lDelt.y;
+        InputAxis.x = ped.delta.x;
+        InputAxis.y = ped.delta.y;
 		if(ScopedIn)
 			return;
 		mFollow.Drag(InputAxis*Speed);

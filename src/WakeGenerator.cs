@@ -37,15 +37,9 @@ public class WakeGenerator : MonoBehaviour
 		Gen.transform.parent = transform;
 		Gen.transform.localPosition = Vector3.zero;
 
-		InputSplinePath path = Gen.FindModules<InputSplinePath>()[0];
-		BuildVolumeMesh vol = Gen.FindModules<BuildVolumeMesh>(false) [0];
-
-
 		// AutoRefresh is off, so nothing is generated until this explicit refresh.
 		Gen.Refresh ();	
 		Generator = Gen;
-
-		CGVMesh vmesh = (CGVMesh)vol.OutVMesh.GetData<CGVMesh> ();
 	}
 
 	CurvyGenerator buildGenerator()
@@ -112,7 +106,7 @@ public class WakeGenerator : MonoBehaviour
 
 		// Each extra material needs a slot from AddMaterial before SetMaterial can fill it.
 		for (int mat = 1; mat < RoadMat.Length; mat++) {
-			int m = bVM.AddMaterial();
+			bVM.AddMaterial();
 			bVM.SetMaterial(mat,RoadMat[mat]);
 		}
 		// CM Properties

@@ -39,15 +39,9 @@ public class WakeGeneratorHollow : MonoBehaviour
 		Gen.transform.parent = transform;
 		Gen.transform.localPosition = Vector3.zero;
 
-		InputSplinePath path = Gen.FindModules<InputSplinePath>()[0];
-		BuildVolumeMesh vol = Gen.FindModules<BuildVolumeMesh>(false) [0];
-
-
 		// AutoRefresh is off, so nothing is generated until this explicit refresh.
 		Gen.Refresh ();	
 		Generator = Gen;
-
-		CGVMesh vmesh = (CGVMesh)vol.OutVMesh.GetData<CGVMesh> ();
 	}
 
 	CurvyGenerator buildGenerator()

@@ -58,7 +58,6 @@ namespace FluffyUnderware.Curvy.Generator.Modules
         public List<CGMaterialSettings> MaterialSetttings = new List<CGMaterialSettings> { new CGMaterialSettings() };
         public BuildVolumeMesh() : base(new[] { "Volume" }, "VMesh") { }
 
-        public CGModuleSlot OutVMesh => OutputByName["VMesh"];
         public int MaterialCount => MaterialSetttings.Count;
         public int AddMaterial() { MaterialSetttings.Add(new CGMaterialSettings()); return MaterialCount - 1; }
         public void SetMaterial(int index, Material mat) => MaterialSetttings[index].Material = mat;
