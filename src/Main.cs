@@ -482,7 +482,7 @@ public class Main : MonoBehaviour
         if (slider.value < 0.279f)
         {
             slider.value = 0.279f;
-            mCar.SetInputAxis(new Vector2(0f, 0f));
+            mCar.SetInputAxis(Vector2.zero);
         }
     }
     #endregion
@@ -1093,7 +1093,7 @@ public class Main : MonoBehaviour
         BetterRotate Rotator = CurrentShopItem.gameObject.AddComponent<BetterRotate>();
         CurrentShopItem.GetComponent<Car>().enabled = false;
         CurrentShopItem.GetComponent<Rigidbody>().isKinematic = true;
-        Rotator.Torque = new Vector3(0, 1, 0);
+        Rotator.Torque = Vector3.up;
 
         RewardButton.SetActive(false);
 
@@ -1140,7 +1140,7 @@ public class Main : MonoBehaviour
             CurrentShopItem.GetComponent<Car>().enabled = false;
             ShopPrice.text = "Price: " + ShopCarsPrice[0];
             CurrentShopItem.GetComponent<Rigidbody>().isKinematic = true;
-            Rotator.Torque = new Vector3(0, 1, 0);
+            Rotator.Torque = Vector3.up;
 
         }
         else if (ShopCategory == 1)
@@ -1154,7 +1154,7 @@ public class Main : MonoBehaviour
             ShopPrice.text = "Price: " + ShopBikesPrice[0];
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 0, 1);
+            Rotator.Torque = Vector3.forward;
         }
         else if (ShopCategory == 2)
         {
@@ -1168,7 +1168,7 @@ public class Main : MonoBehaviour
             CurrentShopItem.localPosition = Vector3.zero;
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 1, 0);
+            Rotator.Torque = Vector3.up;
         }
         else if (ShopCategory == 3)
         {
@@ -1184,7 +1184,7 @@ public class Main : MonoBehaviour
             CurrentShopItem.localPosition = Vector3.zero;
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 0, 1);
+            Rotator.Torque = Vector3.forward;
         }
     }
 
@@ -1214,7 +1214,7 @@ public class Main : MonoBehaviour
             BetterRotate Rotator = CurrentShopItem.gameObject.AddComponent<BetterRotate>();
             CurrentShopItem.GetComponent<Car>().enabled = false;
             CurrentShopItem.GetComponent<Rigidbody>().isKinematic = true;
-            Rotator.Torque = new Vector3(0, 1, 0);
+            Rotator.Torque = Vector3.up;
         }
         else if (ShopCategory == 1)
         {
@@ -1231,7 +1231,7 @@ public class Main : MonoBehaviour
             CurrentShopItem.localPosition = Vector3.zero;
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 0, 1);
+            Rotator.Torque = Vector3.forward;
         }
         else if (ShopCategory == 2)
         {
@@ -1248,7 +1248,7 @@ public class Main : MonoBehaviour
             ShopPrice.text = "Price: " + ShopPlanesPrice[ShopItem];
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 1, 0);
+            Rotator.Torque = Vector3.up;
         }
         else if (ShopCategory == 3)
         {
@@ -1265,7 +1265,7 @@ public class Main : MonoBehaviour
             CurrentShopItem.localPosition = Vector3.zero;
 
             BetterRotate Rotator = CurrentShopItem.GetChild(0).gameObject.AddComponent<BetterRotate>();
-            Rotator.Torque = new Vector3(0, 0, 1);
+            Rotator.Torque = Vector3.forward;
         }
     }
 

@@ -18,7 +18,7 @@ public class Player : MonoBehaviour
 	public bool hasWeapon=false;
 	public bool Riding=false;
 	public Transform Hit;
-	public Vector3 Dir = new Vector3 (0f, 0f, 0f);
+	public Vector3 Dir = Vector3.zero;
 
 	public Rigidbody mRigidbody;
 	public GameObject Weapon;
@@ -50,10 +50,10 @@ public class Player : MonoBehaviour
 
 	public float Speed = 1;
 	public bool Grounded=true;  //is the player on the ground?
-	public Vector2 InputAxis=new Vector2(0f,0f);
+	public Vector2 InputAxis=Vector2.zero;
 
 	public int WeaponAmmo=100;
-	public Vector3 SniperDirection=new Vector3(0f,0f,0f);
+	public Vector3 SniperDirection=Vector3.zero;
 
 	static int 
 	StandardMoveLayer=Animator.StringToHash("Base Layer.StandardMove"),
