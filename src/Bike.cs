@@ -69,13 +69,13 @@ public class Bike : MonoBehaviour
 
         fWHeel.Rotate(fWHeel.right, Vel * WheelSpeed);
 
-        Vector3 rrr = fWHeel.localEulerAngles;
-        rrr.y = 0;
-        rrr.z = 0;
+        Vector3 wheelAngles = fWHeel.localEulerAngles;
+        wheelAngles.y = 0;
+        wheelAngles.z = 0;
         fwheelrot += Vel * WheelSpeed;
-        rrr.x = fwheelrot;
-        fWHeel.localEulerAngles = rrr;
-        bWheel.localEulerAngles = rrr;
+        wheelAngles.x = fwheelrot;
+        fWHeel.localEulerAngles = wheelAngles;
+        bWheel.localEulerAngles = wheelAngles;
 
         Vel = Mathf.Abs(Vel);
 

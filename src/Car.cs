@@ -360,8 +360,8 @@ public class Car : MonoBehaviour
 
             curSpeed = Mathf.Clamp(curSpeed, 0f, MaxVelocity);
 
-            float ffff = Vector3.Dot(mRigidbody.velocity, transform.forward);
-            if (ffff > 0)
+            float forwardSpeed = Vector3.Dot(mRigidbody.velocity, transform.forward);
+            if (forwardSpeed > 0)
                 mRigidbody.AddTorque(cSteer.Evaluate(curSpeed / MaxVelocity) * LerpedInputAxis.x * Torque * forward * mRigidbody.mass);
             else
                 mRigidbody.AddTorque(cSteer.Evaluate(curSpeed / MaxVelocity) * -LerpedInputAxis.x * Torque * forward * mRigidbody.mass);

@@ -216,9 +216,9 @@ public class Main : MonoBehaviour
     {
         if (mCar != null)
         {
-            Vector3 Vel = mCar.transform.forward;
-            Vel.y = 0f;
-            mCar.transform.forward = Vel.normalized;
+            Vector3 forward = mCar.transform.forward;
+            forward.y = 0f;
+            mCar.transform.forward = forward.normalized;
         }
     }
 
@@ -621,15 +621,15 @@ public class Main : MonoBehaviour
                     lastVehicleType = Vehicle.VehicleType.Bike;
 
                     mPlayer.ikActive = true;
-                    Bike GetBike = mCar.GetComponent<Bike>();
-                    mPlayer.transform.position = GetBike.Seat.transform.position;
-                    mPlayer.transform.rotation = GetBike.Seat.transform.rotation;
+                    Bike bike = mCar.GetComponent<Bike>();
+                    mPlayer.transform.position = bike.Seat.transform.position;
+                    mPlayer.transform.rotation = bike.Seat.transform.rotation;
                     mPlayer.gameObject.SetActive(true);
-                    mPlayer.mBike = GetBike;
+                    mPlayer.mBike = bike;
 
                     mPlayer.GetComponent<CapsuleCollider>().enabled = false;
                     mPlayer.GetComponent<Rigidbody>().isKinematic = true;
-                    mPlayer.transform.parent = GetBike.transform;
+                    mPlayer.transform.parent = bike.transform;
                 }
             }
             else
@@ -646,7 +646,7 @@ public class Main : MonoBehaviour
             }
             if (mCar.vehicle == Vehicle.VehicleType.Plane)
             {
-                mFollow.SetForPlane(PGPlane);
+                mFollow.SetForPlane(PlaneSize);
             }
             if (mCar.vehicle == Vehicle.VehicleType.Bike)
             {
@@ -1269,7 +1269,7 @@ public class Main : MonoBehaviour
         }
     }
 
-    private int PGPlane = 0;
+    private int PlaneSize = 0;
 
     public void OnShopBuy()
     {
@@ -1372,11 +1372,11 @@ public class Main : MonoBehaviour
                 VehicleID = ShopItem;
                 if (ShopItem == 1)
                 {
-                    PGPlane = 1;
+                    PlaneSize = 1;
                 }
                 else
                 {
-                    PGPlane = 0;
+                    PlaneSize = 0;
                 }
                 DecreaseMoney(ShopPlanesPrice[ShopItem]);
                 Transform mRespawnCar = Instantiate(Vehicles[ShopItem + 11]);

@@ -159,15 +159,15 @@ public class Networker : MonoBehaviour
                                 mMain.serverCounter.text = "Servers: " + (mServers.Length+1);
                                 for (int i = 2; i < splitMessage.Length; i++)
                                 {
-                                    string[] stuff = splitMessage[i].Split(';');
+                                    string[] serverFields = splitMessage[i].Split(';');
                                     mServers[i - 2] = new Servers();
-                                    mServers[i - 2].IP = stuff[0];
-                                    mServers[i - 2].Port = int.Parse(stuff[1]);
-                                    mServers[i - 2].Size = stuff[2];
+                                    mServers[i - 2].IP = serverFields[0];
+                                    mServers[i - 2].Port = int.Parse(serverFields[1]);
+                                    mServers[i - 2].Size = serverFields[2];
                                     int size = int.Parse(mServers[i - 2].Size);
                                     mMain.Servers[i - 1].SetActive(true);
                                     Text count = mMain.Servers[i - 1].transform.FindChild("Count").GetComponent<Text>();
-                                    count.text = stuff[2] + "/100";
+                                    count.text = serverFields[2] + "/100";
                                     if (size < 100)
                                     {
                                         count.color = Color.green;
@@ -176,7 +176,7 @@ public class Networker : MonoBehaviour
                                     {
                                         count.color = Color.red;
                                     }
-                                    TotalCount += int.Parse(stuff[2]);
+                                    TotalCount += int.Parse(serverFields[2]);
                                     mMain.Servers[i - 1].transform.FindChild("Ping").GetComponent<Text>().text = mMain.Ping.text;
                                 }
                                 mMain.AllPlayers.text = "Players: " + TotalCount;
@@ -504,7 +504,7 @@ public class Networker : MonoBehaviour
             messageBuilder.Append(':');
 
             Vector3 pos = mMain.mCar.transform.position;
-            Vector3 trans = mMain.mCar.transform.eulerAngles;
+            Vector3 rot = mMain.mCar.transform.eulerAngles;
             Vector3 vel = mMain.mCar.mRigidbody.velocity;
             Vector3 avel = mMain.mCar.mRigidbody.angularVelocity;
             Vector2 iA = mMain.mCar.GetInputAxis();
@@ -515,11 +515,11 @@ public class Networker : MonoBehaviour
             messageBuilder.Append(':');
             messageBuilder.Append(pos.z);
             messageBuilder.Append(':');
-            messageBuilder.Append(trans.x);
+            messageBuilder.Append(rot.x);
             messageBuilder.Append(':');
-            messageBuilder.Append(trans.y);
+            messageBuilder.Append(rot.y);
             messageBuilder.Append(':');
-            messageBuilder.Append(trans.z);
+            messageBuilder.Append(rot.z);
             messageBuilder.Append(':');
             messageBuilder.Append(vel.x);
             messageBuilder.Append(':');
@@ -596,7 +596,7 @@ public class Networker : MonoBehaviour
                 messageBuilder.Append(mMain.VehicleID);
                 messageBuilder.Append(':');
                 Vector3 poss = mMain.mCar.transform.position;
-                Vector3 trans = mMain.mCar.transform.eulerAngles;
+                Vector3 rot = mMain.mCar.transform.eulerAngles;
                 Vector3 vels = mMain.mCar.mRigidbody.velocity;
                 Vector3 avel = mMain.mCar.mRigidbody.angularVelocity;
                 Vector2 iA = mMain.mCar.GetInputAxis();
@@ -607,11 +607,11 @@ public class Networker : MonoBehaviour
                 messageBuilder.Append(':');
                 messageBuilder.Append(poss.z);
                 messageBuilder.Append(':');
-                messageBuilder.Append(trans.x);
+                messageBuilder.Append(rot.x);
                 messageBuilder.Append(':');
-                messageBuilder.Append(trans.y);
+                messageBuilder.Append(rot.y);
                 messageBuilder.Append(':');
-                messageBuilder.Append(trans.z);
+                messageBuilder.Append(rot.z);
                 messageBuilder.Append(':');
                 messageBuilder.Append(vels.x);
                 messageBuilder.Append(':');

@@ -39,11 +39,11 @@ public class Rotor : MonoBehaviour {
 			// Going stays false until the coroutine finishes (or OnEnable, as deactivating the object
 			// stops the coroutine), so only one hold runs at a time.
 			Going=false;
-				StartCoroutine(Goinge());
+				StartCoroutine(HoldThenSwap());
 		}
 	}
 
-	IEnumerator Goinge()
+	IEnumerator HoldThenSwap()
 	{
 		yield return new WaitForSeconds(StayTime);
 		Going=true;
